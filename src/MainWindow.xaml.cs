@@ -18,7 +18,6 @@ using DualBiosRescue.Themes;
 using fblib;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using Interop.gbtlib;
 using System.ServiceProcess;
 using Gigabyte.Diagnostics;
 
@@ -444,6 +443,7 @@ namespace DualBiosRescue
                 {
                     m_themeManager = new GuiSkinInfo();
                     m_themeManager.GuiAccentColorChanged += HandleAccentColorChanged;
+                    m_themeManager.GuiAppThemeChanged += HandleGuiAppThemeChanged;
                 }
 
                 m_themeManager.GetColor(out pAccentColor);
@@ -853,8 +853,9 @@ namespace DualBiosRescue
                     m_regeditKeyHandle.WriteDwordValue(BaseKey, Subkey, REG_SUBKEY_VALUE_EXECUTE, 0);
 
 
-                    // Queued to the UI thread because this code runs on the rescue thread.
-                    this.Dispatcher.BeginInvoke(new Action(delegate
+                    // Shown on the UI thread because this code runs on the rescue thread, and
+                    // waited for, since the process exits right after.
+                    this.Dispatcher.Invoke(new Action(delegate
                     {
                         //Show error message
 
