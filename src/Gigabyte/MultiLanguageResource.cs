@@ -20,8 +20,6 @@ namespace Gigabyte.MultiLanguage
     /// </summary>
     public class MultiLanguageResource
     {
-        private const string DEFAULT_LANGUAGE = "eng";
-
         private readonly FrameworkElement m_owner;
         private readonly string m_providerKey;
         private readonly string m_fileName;
@@ -41,7 +39,7 @@ namespace Gigabyte.MultiLanguage
             string path = GetFilePath(language);
             if (bFallbackToEnglish && !File.Exists(path))
             {
-                path = GetFilePath(DEFAULT_LANGUAGE);
+                path = GetFilePath(MultiLanguagePath.DEFAULT_LANGUAGE);
             }
             Provider.Document = LoadDocument(path);
         }
@@ -52,7 +50,7 @@ namespace Gigabyte.MultiLanguage
         /// </summary>
         public void GetString(MessageType type, string id, out string text)
         {
-            XmlDocument document = Provider.Document ?? LoadDocument(GetFilePath(DEFAULT_LANGUAGE));
+            XmlDocument document = Provider.Document ?? LoadDocument(GetFilePath(MultiLanguagePath.DEFAULT_LANGUAGE));
             XmlNode node = document.DocumentElement.SelectSingleNode(type.ToString() + "/" + id);
             text = (node == null) ? string.Empty : node.InnerText;
         }
