@@ -191,6 +191,7 @@ namespace DualBiosRescue
             // The bytes are copied out before conversion so the struct is built from managed
             // memory rather than from the unmanaged pointer.
             Marshal.Copy(buf, buf1, 0, iSize);
+            Marshal.FreeHGlobal(buf);
 
             struct_info = CommonStructConverter.Byte_To_Struct<BIOS_OTHER_INFO>(buf1);
             // An update method of 2 makes the window close; the meaning of the value is defined by
@@ -926,7 +927,8 @@ namespace DualBiosRescue
 
         /// <summary>
         /// Polls the native flash progress every 10 ms and reports it until the rescue thread sets
-        /// m_bIsFinishProcess, then reports 100% with the reboot message.
+        /// m_bIsFinishProcess, then reports 100% with the reboot message, or with the failure
+        /// reboot message when DualBiosRescue returned an error.
         /// </summary>
         private void PerformLongRunningOperation(object sender, DoWorkEventArgs e)
         {
@@ -963,7 +965,7 @@ namespace DualBiosRescue
                     // final 100%.
                     if (m_bIsFinishProcess)
                     {
-                        backgroundWorker.ReportProgress(100, m_szReboot5Sec);
+                        backgroundWorker.ReportProgress(100, m_bErrorFlag != 0 ? m_szFailedReboot5Sec : m_szReboot5Sec);
                         break;
                     }
                     count++;
