@@ -2,7 +2,6 @@ using Gigabyte.MultiLanguage;
 using MahApps.Metro;
 using MahApps.Metro.Controls.Dialogs;
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using System.Timers;
@@ -129,7 +128,6 @@ namespace DualBiosRescue
 
 
             InitRegistryKey(REG_SUBKEY_DEFAULT_ROOT_FOLDER);
-            Dictionary<string, string> t = new Dictionary<string, string>(); ;
             IntPtr buf;
             int iSize;
             BIOS_OTHER_INFO struct_info;
@@ -882,12 +880,11 @@ namespace DualBiosRescue
             
             var settings = new MahApps.Metro.Controls.Dialogs.MetroDialogSettings();
             settings.ColorScheme = MahApps.Metro.Controls.Dialogs.MetroDialogColorScheme.Accented;
-            MahApps.Metro.Controls.Dialogs.MetroDialogSettings dialogSettings = settings;
 
             MahApps.Metro.Controls.MetroWindow win = Window.GetWindow(this) as MahApps.Metro.Controls.MetroWindow;
 
             // The title text comes from the "AskReboot/PleaseWait" entry of the language file.
-            this.m_mahProgressController = await MahApps.Metro.Controls.Dialogs.DialogManager.ShowProgressAsync(win, message, "Progress message", false, dialogSettings);
+            this.m_mahProgressController = await MahApps.Metro.Controls.Dialogs.DialogManager.ShowProgressAsync(win, message, "Progress message", false, settings);
             this.StartWork(sender, null);
         }
 
@@ -919,8 +916,7 @@ namespace DualBiosRescue
         private void ReportOperationProgress(object sender, ProgressChangedEventArgs e)
         {
             this.DataContext = e.ProgressPercentage;
-            double value = (double)(e.ProgressPercentage / 100d);
-            string str1 = string.Format("ProgressPercentage : {0}", value);
+            double value = e.ProgressPercentage / 100d;
             m_mahProgressController.SetProgress(value);
             m_mahProgressController.SetMessage((string)e.UserState);
         }
@@ -934,7 +930,6 @@ namespace DualBiosRescue
         {
            
             var backgroundWorker = sender as BackgroundWorker;
-            int count = 0;
             try
             {
                 while (true)
@@ -968,7 +963,6 @@ namespace DualBiosRescue
                         backgroundWorker.ReportProgress(100, m_bErrorFlag != 0 ? m_szFailedReboot5Sec : m_szReboot5Sec);
                         break;
                     }
-                    count++;
                 }
             }
             catch(Exception)
@@ -1145,7 +1139,6 @@ namespace DualBiosRescue
         private void GetBiosInfo(out string szBiosModalname, out string szBiosPartNumber, out long lgBiosVendor)
         {
             long buf = 0;
-            string temp = string.Empty;
             StringBuilder gigabyte_model = new StringBuilder("", 80);
             StringBuilder oem_model = new StringBuilder("", 9);
 
@@ -1229,7 +1222,7 @@ namespace DualBiosRescue
                 return (success);
             }
 
-            success = ((ISABridgeBase)isabrigeMgr).EnableShareMemory(bEnable, out pPreviousEnableStatus);
+            success = isabrigeMgr.EnableShareMemory(bEnable, out pPreviousEnableStatus);
 
             //set success to ture if engine devices are not support.
             success = true;
