@@ -131,7 +131,7 @@ namespace DualBiosRescue
             IntPtr buf;
             int iSize;
             BIOS_OTHER_INFO struct_info;
-            byte[] buf1;
+            byte[] infoBytes;
 
 
 
@@ -185,13 +185,13 @@ namespace DualBiosRescue
             iSize = Marshal.SizeOf(struct_info);
             buf = Marshal.AllocHGlobal(iSize);
             NativeFlashBios.GetOtherInfo(buf, (uint)iSize);
-            buf1 = new byte[iSize];
+            infoBytes = new byte[iSize];
             // The bytes are copied out before conversion so the struct is built from managed
             // memory rather than from the unmanaged pointer.
-            Marshal.Copy(buf, buf1, 0, iSize);
+            Marshal.Copy(buf, infoBytes, 0, iSize);
             Marshal.FreeHGlobal(buf);
 
-            struct_info = CommonStructConverter.Byte_To_Struct<BIOS_OTHER_INFO>(buf1);
+            struct_info = CommonStructConverter.Byte_To_Struct<BIOS_OTHER_INFO>(infoBytes);
             // An update method of 2 makes the window close; the meaning of the value is defined by
             // the native library.
             if (struct_info.bUpdateMethod == 2)
@@ -1134,17 +1134,17 @@ namespace DualBiosRescue
         /// <summary>
         /// Get BIOS model name and part number from firmware. 
         /// </summary>
-        /// <param name="szBiosModalname"></param>
+        /// <param name="szBiosModelname"></param>
         /// <param name="szBiosPartNumber"></param>
-        private void GetBiosInfo(out string szBiosModalname, out string szBiosPartNumber, out long lgBiosVendor)
+        private void GetBiosInfo(out string szBiosModelname, out string szBiosPartNumber, out long lgBiosVendor)
         {
-            long buf = 0;
+            long lgVendor = 0;
             StringBuilder gigabyte_model = new StringBuilder("", 80);
             StringBuilder oem_model = new StringBuilder("", 9);
 
             try
             {
-                NativeFlashBios.Get_Bios_InfoEx(gigabyte_model, oem_model, ref buf);
+                NativeFlashBios.Get_Bios_InfoEx(gigabyte_model, oem_model, ref lgVendor);
             }
             catch (System.Exception ex)
             {
@@ -1153,9 +1153,9 @@ namespace DualBiosRescue
 
             }
 
-            szBiosModalname = gigabyte_model.ToString();
+            szBiosModelname = gigabyte_model.ToString();
             szBiosPartNumber = oem_model.ToString();
-            lgBiosVendor = buf;
+            lgBiosVendor = lgVendor;
         }
         #endregion ///<======
 
@@ -1211,18 +1211,18 @@ namespace DualBiosRescue
         protected bool EnableShareMemory(bool bEnable, out bool pPreviousEnableStatus)
         {
             bool success = false;
-            ISABridgeManagement isabrigeMgr = null;
+            ISABridgeManagement isaBridgeMgr = null;
             pPreviousEnableStatus = false;
            
-            isabrigeMgr = ISABridgeManagement.Instance;
+            isaBridgeMgr = ISABridgeManagement.Instance;
 
-            if (!isabrigeMgr.IsSupported)
+            if (!isaBridgeMgr.IsSupported)
             {
                 success = true;
                 return (success);
             }
 
-            success = isabrigeMgr.EnableShareMemory(bEnable, out pPreviousEnableStatus);
+            success = isaBridgeMgr.EnableShareMemory(bEnable, out pPreviousEnableStatus);
 
             //set success to ture if engine devices are not support.
             success = true;
