@@ -2,8 +2,10 @@
 // memory state that EnableShareMemory switches.
 namespace Gigabyte.ComputerSystemHardware.PCI.ISABridge
 {
-    public class ISABridgeBase
+    public class ISABridgeManagement
     {
+        public static readonly ISABridgeManagement Instance = new ISABridgeManagement();
+
         private bool m_bShareMemoryEnabled = true;
 
         public bool EnableShareMemory(bool bEnable, out bool pPreviousEnableStatus)
@@ -12,11 +14,6 @@ namespace Gigabyte.ComputerSystemHardware.PCI.ISABridge
             m_bShareMemoryEnabled = bEnable;
             return true;
         }
-    }
-
-    public class ISABridgeManagement : ISABridgeBase
-    {
-        public static readonly ISABridgeManagement Instance = new ISABridgeManagement();
 
         public bool IsSupported
         {
